@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using System.ServiceProcess;
+using System.Diagnostics;
+using DBUtility;
+using Model;
+using System.Net.Sockets;
+using System.Timers;
+using BLL.Pensees;
+using BLL;
+using Model.AccessLog;
+using BLL.MegVii;
+
+namespace WSFaceAPI
+{
+    public class Service1 : ServiceBase
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        public Service1()
+        {
+            try
+            {
+                InitializeComponent();
+            }
+            catch (Exception ex)
+            {
+                // Constructor errors are logged and swallowed, so the service object is still
+                // created and handed to the service control manager.
+                LogManage.WriteLog11("启动websocket 服务初始化异常", ex.Message + ex.StackTrace);
+            }
+        }
+        /// <summary>
+        /// Startup is shared with the debug window and only launches threads and timers, so this
+        /// returns promptly.
+        /// </summary>
+        protected override void OnStart(string[] args)
+        {
+            StartService.OnStart();
+        }
+        protected override void OnStop()
+        {
+            try
+            {
+                //1结束进程
+                string[] processNames = { "WSFaceAPI" };
+                try
+                {
+                    // Kills every process named WSFaceAPI, this service's own process included, so
+                    // listener threads and timers end with it; a debug-window instance running at
+                    // the same time is killed as well.
+                    foreach (var pName in processNames)
+                    {
+                        //获取指定名称的进程数组
+                        var processes = Process.GetProcesses()
+                            .Where(pr => pr.ProcessName == pName);
+                        foreach (var process in processes)
+                        {
+                            try
+                            {
+                                //杀掉进程
+                                process.Kill();
+                            }
+                            catch (Exception ex)
+                            {
+                                LogManage.WriteLog11("WSFaceAPI进场结束异常", ex.Message + ex.StackTrace);
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // Only a fixed message is written here; the exception text is not logged.
+                    LogManage.WriteLog11("websocket 服务结束", "websocket 服务结束");
+                }
+            }
+            finally { }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.ServiceName = "Service1";
+        }
+    }
+}
