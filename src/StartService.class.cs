@@ -14,11 +14,8 @@ namespace WSFaceAPI
 {
     public class StartService
     {
-        /// <summary>
-        /// Never assigned in this class, so the log backup each minute always receives an empty
-        /// path.
-        /// </summary>
-        private static string R_startPath = "";
+        //程序目录，日志备份在其 Log 下
+        private static string R_startPath = AppDomain.CurrentDomain.BaseDirectory;
         //记录调试日志
         public static bool WriteDebugLog = ConfigurationManager.AppSettings["WriteDebugLog"] != null && bool.Parse(ConfigurationManager.AppSettings["WriteDebugLog"]);
         //考勤间隔时间
