@@ -19,15 +19,10 @@ function record(personId) {
   return { cmd: 'face', sn, personId, time };
 }
 
-// Records go one at a time, the next after the reply to the last: Node's WebSocket misreads
-// two frames that arrive together.
-const sendNext = () => { if (personIds.length) ws.send(JSON.stringify(record(personIds.shift()))); };
 const ws = new WebSocket(`ws://127.0.0.1:${port}/`);
-ws.onopen = sendNext;
-ws.onmessage = (e) => {
-  console.log(e.data);
-  const msg = JSON.parse(e.data);
-  if (msg.cmd === 'face' || msg.type === 'recognize') sendNext();
+ws.onopen = () => {
+  for (const personId of personIds) ws.send(JSON.stringify(record(personId)));
 };
+ws.onmessage = (e) => console.log(e.data);
 ws.onerror = () => { console.error(`cannot connect to port ${port}`); process.exit(1); };
 ws.onclose = () => process.exit(0);
