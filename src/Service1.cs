@@ -42,31 +42,11 @@ namespace WSFaceAPI
         {
             try
             {
-                //1结束进程
-                string[] processNames = { "WSFaceAPI" };
+                //1结束监听：本进程由服务宿主在服务停止后结束，监听线程与定时器随之结束，不按进程名结束进程
                 try
                 {
-                    // Kills every process named WSFaceAPI, this service's own process included, so
-                    // listener threads and timers end with it; a debug-window instance running at
-                    // the same time is killed as well.
-                    foreach (var pName in processNames)
-                    {
-                        //获取指定名称的进程数组
-                        var processes = Process.GetProcesses()
-                            .Where(pr => pr.ProcessName == pName);
-                        foreach (var process in processes)
-                        {
-                            try
-                            {
-                                //杀掉进程
-                                process.Kill();
-                            }
-                            catch (Exception ex)
-                            {
-                                LogManage.WriteLog11("WSFaceAPI进场结束异常", ex.Message + ex.StackTrace);
-                            }
-                        }
-                    }
+                    BLL.Pensees.WSService.server?.Stop();
+                    BLL.MegVii.WSService.server?.Stop();
                 }
                 catch (Exception ex)
                 {

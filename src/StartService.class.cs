@@ -173,7 +173,6 @@ namespace WSFaceAPI
         //是否正常运行
         private static void OnWsEvent(object source, ElapsedEventArgs e)
         {
-            // Exceptions from the health check are discarded without a log entry.
             try
             {
                 bool isRun = false;
@@ -204,7 +203,7 @@ namespace WSFaceAPI
             }
             catch (Exception ex)
             {
-
+                LogManage.WriteLogWS("澎思websocket监测异常", "澎思websocket监测异常:" + ex.Message + ex.StackTrace);
             }
         }
 
@@ -269,9 +268,6 @@ namespace WSFaceAPI
                             if (i == 3)
                             {
                                 LogManage.WriteLogKS("启动MegVii websocket失败后重新启动", "启动MegVii websocket失败后重新启动");
-                                // Clears the flag first so the restart goes ahead even if an
-                                // earlier start left it set.
-                                MegViiLock.Processing = false;
                                 StartKSListening();
                             }
                         }
@@ -284,7 +280,7 @@ namespace WSFaceAPI
             }
             catch (Exception ex)
             {
-
+                LogManage.WriteLogKS("MegVii websocket监测异常", "MegVii websocket监测异常:" + ex.Message + ex.StackTrace);
             }
         }
         #endregion

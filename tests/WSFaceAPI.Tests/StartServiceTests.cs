@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using WebSocketSharp.Server;
 using Xunit;
 
 namespace WSFaceAPI.Tests
@@ -25,6 +27,33 @@ namespace WSFaceAPI.Tests
             finally
             {
                 BLL.Pensees.WSService.port = saved;
+            }
+        }
+
+        [Fact]
+        public void OnStopStopsListenersAndKillsNoProcess()
+        {
+            //另一个名为 WSFaceAPI 的进程（如调试窗口）
+            string exe = Path.Combine(Path.GetTempPath(), "WSFaceAPI");
+            File.Copy("/bin/sleep", exe, true);
+            Process other = Process.Start(exe, "60");
+            WebSocketServer pensees = BLL.Pensees.WSService.server, megVii = BLL.MegVii.WSService.server;
+            BLL.Pensees.WSService.server = BLL.FaceBehavior.Listen<BLL.Pensees.PenseesBehavior>(Support.FreePort());
+            BLL.MegVii.WSService.server = BLL.FaceBehavior.Listen<BLL.MegVii.MegViiBehavior>(Support.FreePort());
+            WebSocketServer[] stopping = { BLL.Pensees.WSService.server, BLL.MegVii.WSService.server };
+            try
+            {
+                typeof(Service1).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(new Service1(), null);
+                Assert.False(other.WaitForExit(1000));
+                Assert.All(stopping, server => Assert.False(server.IsListening));
+            }
+            finally
+            {
+                BLL.Pensees.WSService.server = pensees;
+                BLL.MegVii.WSService.server = megVii;
+                if (!other.HasExited)
+                    other.Kill();
             }
         }
 
