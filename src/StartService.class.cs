@@ -292,11 +292,11 @@ namespace WSFaceAPI
             //首先判断是否到点了
             System.DateTime dt = System.DateTime.Now;
             // A tick that finds the previous backup still running is skipped rather than queued.
-            if (LogManageLoack.Processing == false)
+            if (LogManageLock.Processing == false)
             {
-                lock (LogManageLoack.objLock)
+                lock (LogManageLock.objLock)
                 {
-                    LogManageLoack.Processing = true;
+                    LogManageLock.Processing = true;
                     try
                     {
                         LogManage.WriteLog(R_startPath);
@@ -309,7 +309,7 @@ namespace WSFaceAPI
                     }
                     catch (Exception ex)
                     { }
-                    finally { LogManageLoack.Processing = false; }
+                    finally { LogManageLock.Processing = false; }
                 }
             }
         }
@@ -350,11 +350,11 @@ namespace WSFaceAPI
             System.DateTime dt = System.DateTime.Now;
             // Skips this tick if the previous move into the formal table is still running, so the
             // same records are not processed twice at once.
-            if (KqJLDealLoack.Processing == false)
+            if (KqJLDealLock.Processing == false)
             {
-                lock (KqJLDealLoack.objLock)
+                lock (KqJLDealLock.objLock)
                 {
-                    KqJLDealLoack.Processing = true;
+                    KqJLDealLock.Processing = true;
                     try
                     {
                         KqJLDeal.DealKqJl();
@@ -365,8 +365,8 @@ namespace WSFaceAPI
                         // always releases the busy flag.
                         BLL.LogManage.WriteLog11(AllLogType.启动程序时间.ToString(), string.Format("【OnJLEvent】考勤记录定时处理到正式表异常，{0}", ex.Message));
                     }
-                    finally { KqJLDealLoack.Processing = false; }
-                    KqJLDealLoack.Processing = false;
+                    finally { KqJLDealLock.Processing = false; }
+                    KqJLDealLock.Processing = false;
                 }
             }
         }

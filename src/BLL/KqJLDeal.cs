@@ -37,7 +37,7 @@ namespace BLL
     /// <summary>
     /// 考勤记录处理的并发锁
     /// </summary>
-    public class KqJLDealLoack
+    public class KqJLDealLock
     {
         public static object objLock = new object();
         public static bool Processing = false;

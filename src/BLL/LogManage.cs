@@ -70,7 +70,7 @@ namespace BLL
     /// <summary>
     /// 日志备份任务的并发锁
     /// </summary>
-    public class LogManageLoack
+    public class LogManageLock
     {
         public static object objLock = new object();
         public static bool Processing = false;
