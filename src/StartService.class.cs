@@ -299,7 +299,7 @@ namespace WSFaceAPI
                     LogManageLock.Processing = true;
                     try
                     {
-                        LogManage.WriteLog(R_startPath);
+                        LogManage.BackupLog(R_startPath);
 
                         // With one tick per minute, minutes 0 to 3 after 01:00 force up to four
                         // collections.

@@ -43,7 +43,7 @@ namespace BLL
         /// <summary>
         /// 日志备份清除：往日的日志移到 Log/Backup，删除 30 天前的备份
         /// </summary>
-        public static void WriteLog(string startPath)
+        public static void BackupLog(string startPath)
         {
             string dir = Path.Combine(startPath, "Log");
             if (!Directory.Exists(dir))
