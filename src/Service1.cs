@@ -27,7 +27,7 @@ namespace WSFaceAPI
             {
                 // Constructor errors are logged and swallowed, so the service object is still
                 // created and handed to the service control manager.
-                LogManage.WriteLog11("启动websocket 服务初始化异常", ex.Message + ex.StackTrace);
+                LogManage.WriteLog("启动websocket 服务初始化异常", ex.Message + ex.StackTrace);
             }
         }
         /// <summary>
@@ -51,7 +51,7 @@ namespace WSFaceAPI
                 catch (Exception ex)
                 {
                     // Only a fixed message is written here; the exception text is not logged.
-                    LogManage.WriteLog11("websocket 服务结束", "websocket 服务结束");
+                    LogManage.WriteLog("websocket 服务结束", "websocket 服务结束");
                 }
             }
             finally { }

@@ -121,7 +121,7 @@ namespace WSFaceAPI
             }
             catch (Exception ex)
             {
-                LogManage.WriteLog11("启动websocket 服务异常", ex.Message + ex.StackTrace);
+                LogManage.WriteLog("启动websocket 服务异常", ex.Message + ex.StackTrace);
             }
             finally{}
         }
@@ -218,7 +218,7 @@ namespace WSFaceAPI
                     // Same skip-if-busy guard as the Pensees listener, using its own lock object.
                     lock (MegViiLock.objLock)
                     {
-                        LogManage.WriteLog11("启动MegVii", "启动MegVii....");
+                        LogManage.WriteLog("启动MegVii", "启动MegVii....");
                         LogManage.WriteLogKS("启动MegVii", "启动MegVii....");
                         MegViiLock.Processing = true;
                         try
@@ -336,7 +336,7 @@ namespace WSFaceAPI
                 }
                 catch (Exception ex)
                 {
-                    BLL.LogManage.WriteLog11(AllLogType.启动程序时间.ToString(), string.Format("【OnMacTimeEvent】设备时间更新异常，{0}", ex.Message));
+                    BLL.LogManage.WriteLog(AllLogType.启动程序时间.ToString(), string.Format("【OnMacTimeEvent】设备时间更新异常，{0}", ex.Message));
                 }
                 finally { timeMin = false; }
             }
@@ -363,7 +363,7 @@ namespace WSFaceAPI
                     {
                         // Failures are logged and retried on the next interval; the finally block
                         // always releases the busy flag.
-                        BLL.LogManage.WriteLog11(AllLogType.启动程序时间.ToString(), string.Format("【OnJLEvent】考勤记录定时处理到正式表异常，{0}", ex.Message));
+                        BLL.LogManage.WriteLog(AllLogType.启动程序时间.ToString(), string.Format("【OnJLEvent】考勤记录定时处理到正式表异常，{0}", ex.Message));
                     }
                     finally { KqJLDealLock.Processing = false; }
                     KqJLDealLock.Processing = false;

@@ -30,7 +30,7 @@ namespace BLL
             int rows = DbHelperSQL.ExecuteSql(
                 "WITH moved AS (DELETE FROM kq_jl_temp RETURNING vendor, device_sn, person_id, rec_time) " +
                 "INSERT INTO kq_jl (vendor, device_sn, person_id, rec_time) SELECT vendor, device_sn, person_id, rec_time FROM moved");
-            LogManage.WriteLog11("考勤记录定时处理到正式表", string.Format("处理记录{0}条", rows));
+            LogManage.WriteLog("考勤记录定时处理到正式表", string.Format("处理记录{0}条", rows));
         }
     }
 

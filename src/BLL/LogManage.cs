@@ -11,7 +11,7 @@ namespace BLL
         private static readonly object writeLock = new object();
 
         //服务日志 Log/yyyyMMdd.log
-        public static void WriteLog11(string title, string msg)
+        public static void WriteLog(string title, string msg)
         {
             Write("", title, msg);
         }

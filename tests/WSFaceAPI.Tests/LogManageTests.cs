@@ -19,7 +19,7 @@ namespace WSFaceAPI.Tests
             string mark = Guid.NewGuid().ToString("N");
             Parallel.For(0, 20, i =>
             {
-                LogManage.WriteLog11("测试", mark + "服务" + i);
+                LogManage.WriteLog("测试", mark + "服务" + i);
                 LogManage.WriteLogWS("测试", mark + "澎思" + i);
                 LogManage.WriteLogKS("测试", mark + "旷视" + i);
             });
