@@ -144,7 +144,7 @@ namespace WSFaceAPI
                             if (portHelper.portInUse(BLL.Pensees.WSService.port))
                             {
                                 //占用需要关闭进程
-                                portHelper.KillApplion(BLL.Pensees.WSService.port, ref msg2);
+                                portHelper.KillApplication(BLL.Pensees.WSService.port, ref msg2);
 
                                 // Gives the killed process five seconds to release the port before
                                 // the listener binds it.
@@ -229,7 +229,7 @@ namespace WSFaceAPI
                             if (portHelper.portInUse(BLL.MegVii.WSService.port))
                             {
                                 //占用需要关闭进程
-                                portHelper.KillApplion(BLL.MegVii.WSService.port, ref msg2);
+                                portHelper.KillApplication(BLL.MegVii.WSService.port, ref msg2);
 
                                 System.Threading.Thread.Sleep(5000);//睡眠五秒
 

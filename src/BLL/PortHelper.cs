@@ -22,7 +22,7 @@ namespace BLL
         /// <summary>
         /// 用 netstat 找到监听该端口的进程并结束；成功时 msg 为空，否则为错误说明
         /// </summary>
-        public void KillApplion(int port, ref string msg)
+        public void KillApplication(int port, ref string msg)
         {
             bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
             ProcessStartInfo psi = new ProcessStartInfo("netstat", windows ? "-ano" : "-anp")

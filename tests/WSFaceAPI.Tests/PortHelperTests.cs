@@ -24,7 +24,7 @@ namespace WSFaceAPI.Tests
         }
 
         [Fact]
-        public void KillApplionEndsTheProcessThatHoldsThePort()
+        public void KillApplicationEndsTheProcessThatHoldsThePort()
         {
             int port = Support.FreePort();
             Process child = Process.Start(new ProcessStartInfo("python3",
@@ -35,7 +35,7 @@ namespace WSFaceAPI.Tests
                 PortHelper portHelper = new PortHelper();
                 Assert.True(Support.WaitFor(() => portHelper.portInUse(port), 10000));
                 string msg = "";
-                portHelper.KillApplion(port, ref msg);
+                portHelper.KillApplication(port, ref msg);
                 Assert.Equal("", msg);
                 Assert.True(child.WaitForExit(5000));
                 TcpListener listener = new TcpListener(IPAddress.Loopback, port);
@@ -50,10 +50,10 @@ namespace WSFaceAPI.Tests
         }
 
         [Fact]
-        public void KillApplionOnFreePortFillsMsg()
+        public void KillApplicationOnFreePortFillsMsg()
         {
             string msg = "";
-            new PortHelper().KillApplion(Support.FreePort(), ref msg);
+            new PortHelper().KillApplication(Support.FreePort(), ref msg);
             Assert.NotEqual("", msg);
         }
     }
