@@ -42,7 +42,7 @@ namespace WSFaceAPI
         {
             try
             {
-                //1结束监听：本进程由服务宿主在服务停止后结束，监听线程与定时器随之结束，不按进程名结束进程
+                //结束监听：本进程由服务宿主在服务停止后结束，监听线程与定时器随之结束，不按进程名结束进程
                 try
                 {
                     BLL.Pensees.WSService.server?.Stop();
