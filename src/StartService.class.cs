@@ -138,20 +138,20 @@ namespace WSFaceAPI
                         PenseesLock.Processing = true;
                         try
                         {
-                            string msg2 = "";
+                            string msg = "";
                             PortHelper portHelper = new PortHelper();
                             //先检查端口占用情况
                             if (portHelper.portInUse(BLL.Pensees.WSService.port))
                             {
                                 //占用需要关闭进程
-                                portHelper.KillApplication(BLL.Pensees.WSService.port, ref msg2);
+                                portHelper.KillApplication(BLL.Pensees.WSService.port, ref msg);
 
                                 // Gives the killed process five seconds to release the port before
                                 // the listener binds it.
                                 System.Threading.Thread.Sleep(5000);//睡眠五秒
 
-                                if (!string.IsNullOrEmpty(msg2))
-                                    LogManage.WriteLogWS("启动澎思websocket 端口有误", msg2);
+                                if (!string.IsNullOrEmpty(msg))
+                                    LogManage.WriteLogWS("启动澎思websocket 端口有误", msg);
                             }
 
                             BLL.Pensees.WSService.StartListening();
@@ -223,18 +223,18 @@ namespace WSFaceAPI
                         MegViiLock.Processing = true;
                         try
                         {
-                            string msg2 = "";
+                            string msg = "";
                             PortHelper portHelper = new PortHelper();
                             //先检查端口占用情况
                             if (portHelper.portInUse(BLL.MegVii.WSService.port))
                             {
                                 //占用需要关闭进程
-                                portHelper.KillApplication(BLL.MegVii.WSService.port, ref msg2);
+                                portHelper.KillApplication(BLL.MegVii.WSService.port, ref msg);
 
                                 System.Threading.Thread.Sleep(5000);//睡眠五秒
 
-                                if (!string.IsNullOrEmpty(msg2))
-                                    LogManage.WriteLogKS("启动MegVii websocket 端口有误", msg2);
+                                if (!string.IsNullOrEmpty(msg))
+                                    LogManage.WriteLogKS("启动MegVii websocket 端口有误", msg);
                             }
 
                             BLL.MegVii.WSService.StartListening();
