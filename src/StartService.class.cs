@@ -104,7 +104,7 @@ namespace WSFaceAPI
                     // 60000 ms: the log task runs every minute, which the 01:00 window check
                     // relies on.
                     System.Timers.Timer sysLogTimer = new System.Timers.Timer(60000);
-                    sysLogTimer.Elapsed += new ElapsedEventHandler(OnSysLogdEvent);
+                    sysLogTimer.Elapsed += new ElapsedEventHandler(OnSysLogEvent);
                     sysLogTimer.Enabled = true;
                     // 3 × 60000 = 180000 ms, so device clocks are updated every three minutes from
                     // the first tick.
@@ -287,7 +287,7 @@ namespace WSFaceAPI
         /// <summary>
         /// 日志备份清除任务（每隔一分钟监测一次）
         /// </summary>
-        private static void OnSysLogdEvent(object source, ElapsedEventArgs e)
+        private static void OnSysLogEvent(object source, ElapsedEventArgs e)
         {
             //首先判断是否到点了
             System.DateTime dt = System.DateTime.Now;

@@ -79,7 +79,7 @@ namespace WSFaceAPI.Tests
             Directory.SetCurrentDirectory(Path.GetTempPath());
             try
             {
-                typeof(StartService).GetMethod("OnSysLogdEvent", BindingFlags.NonPublic | BindingFlags.Static)
+                typeof(StartService).GetMethod("OnSysLogEvent", BindingFlags.NonPublic | BindingFlags.Static)
                     .Invoke(null, new object[] { null, null });
             }
             finally
