@@ -316,31 +316,31 @@ namespace WSFaceAPI
         /// <summary>
         /// Re-entry guard for the clock sync; it is true only while an update is running.
         /// </summary>
-        private static bool timeMin = false;
+        private static bool macTimeProcessing = false;
         private static void OnMacTimeEvent(object source, ElapsedEventArgs e)
         {
             System.DateTime dt = System.DateTime.Now;
 
 
             //恢复时间同步
-            if (timeMin == false)
+            if (macTimeProcessing == false)
             {
-                timeMin = true;
+                macTimeProcessing = true;
                 try
                 {
                     BLL.MacTime.UpdateConTime();
                     // The finally block resets the flag anyway, so a failed update does not block
                     // later ticks.
-                    timeMin = false;
+                    macTimeProcessing = false;
 
                 }
                 catch (Exception ex)
                 {
                     BLL.LogManage.WriteLog(AllLogType.启动程序时间.ToString(), string.Format("【OnMacTimeEvent】设备时间更新异常，{0}", ex.Message));
                 }
-                finally { timeMin = false; }
+                finally { macTimeProcessing = false; }
             }
-            else if (DateTime.Now.Minute < 10) timeMin = false;
+            else if (DateTime.Now.Minute < 10) macTimeProcessing = false;
 
         }
         //定时处理记录到正式流水中
