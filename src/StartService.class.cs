@@ -319,7 +319,6 @@ namespace WSFaceAPI
         private static bool macTimeProcessing = false;
         private static void OnMacTimeEvent(object source, ElapsedEventArgs e)
         {
-            System.DateTime dt = System.DateTime.Now;
 
 
             //恢复时间同步
@@ -347,7 +346,6 @@ namespace WSFaceAPI
 
         private static void OnJLEvent(object source, ElapsedEventArgs e)
         {
-            System.DateTime dt = System.DateTime.Now;
             // Skips this tick if the previous move into the formal table is still running, so the
             // same records are not processed twice at once.
             if (KqJLDealLock.Processing == false)
